@@ -159,17 +159,18 @@ public class IPCameraJYTests
     {
         Video video = new Video();
         Camera camera = Make("127.0.0.1", "录像管理");
-        VideoManager.HashVideoDevice["cam-2"] = video;
-        foreach (ToolStripItem item in camera.menuItemPlayBack.DropDownItems)
+        Action clickEach = () =>
         {
-            item.PerformClick();
-        }
+            foreach (ToolStripItem item in camera.menuItemPlayBack.DropDownItems)
+            {
+                item.PerformClick();
+            }
+        };
+        VideoManager.HashVideoDevice["cam-2"] = video;
+        clickEach();
         Assert.Empty(video.Shown);
         VideoManager.HashVideoDevice["cam-1"] = video;
-        foreach (ToolStripItem item in camera.menuItemPlayBack.DropDownItems)
-        {
-            item.PerformClick();
-        }
+        clickEach();
         Assert.Equal(new[] { 1, 3, 5, 0 }, video.Shown);
     }
 
