@@ -101,13 +101,14 @@ namespace DORTATEC
         {
             string[] keys = { "EBRAND", "EUSER", "EPASS", "ESURL", "EPORT" };
             TextBox[] boxes = new TextBox[keys.Length];
+            DeviceBase first = (DeviceBase)devices[0];
             using (Form form = new Form { Text = "设置前端", ClientSize = new Size(320, 200) })
             {
                 TableLayoutPanel panel = new TableLayoutPanel { ColumnCount = 2, Dock = DockStyle.Fill };
                 for (int i = 0; i < keys.Length; i++)
                 {
                     panel.Controls.Add(new Label { Text = keys[i], AutoSize = true });
-                    boxes[i] = new TextBox { Name = keys[i], Text = ((DeviceBase)devices[0]).GetString(keys[i]), Width = 200 };
+                    boxes[i] = new TextBox { Name = keys[i], Text = first.GetString(keys[i]), Width = 200 };
                     panel.Controls.Add(boxes[i]);
                 }
                 Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
