@@ -203,7 +203,7 @@ namespace DORTATEC.Integration
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(strLog);
 
-                PublicMessage.CallClientMain(doc.DocumentElement); ;
+                PublicMessage.CallClientMain(doc.DocumentElement);
                 state1 = strCommand;
             }
             catch (Exception ex)
@@ -248,7 +248,7 @@ namespace DORTATEC.Integration
                 }
                 menuItemPlayBack.Visible = RightManager.ArrayFuncation.Contains("录像管理");
 
-                if ((RightManager.ArrayFuncation.Contains("设备配置") || RightManager.ArrayFuncation.Contains("设备设置")))
+                if (RightManager.ArrayFuncation.Contains("设备配置") || RightManager.ArrayFuncation.Contains("设备设置"))
                 {
                     if (menuItemSetPara == null)
                     {
