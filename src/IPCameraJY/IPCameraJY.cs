@@ -198,10 +198,10 @@ namespace DORTATEC.Integration
         {
             try
             {
-                string strLog = "<Message name=\"controldevice\" from=\"\" to=\"\" addresscode=\"" + addressCode
+                string strMessage = "<Message name=\"controldevice\" from=\"\" to=\"\" addresscode=\"" + addressCode
                     + "\" command=\"" + strCommand + "\" tag=\"\" interfacename=\"" + interfaceName + "\"></Message>";
                 XmlDocument doc = new XmlDocument();
-                doc.LoadXml(strLog);
+                doc.LoadXml(strMessage);
 
                 PublicMessage.CallClientMain(doc.DocumentElement);
                 state1 = strCommand;
