@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Data;
-using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
 using DORTATEC;
@@ -64,8 +63,7 @@ namespace DORTATEC.Integration
 
             try
             {
-                string code = CommonTools.GetNextIP(addressCode);
-                row["KW"] = code;
+                row["KW"] = CommonTools.GetNextIP(addressCode);
                 return row;
             }
             catch (Exception ex)
@@ -276,8 +274,7 @@ namespace DORTATEC.Integration
                 }
 
 
-                Point strippoint = imageContainer.PointToClient(Cursor.Position);
-                contextMenuDevice.Show(imageContainer, strippoint);
+                contextMenuDevice.Show(imageContainer, imageContainer.PointToClient(Cursor.Position));
             }
             catch (Exception ex)
             {
